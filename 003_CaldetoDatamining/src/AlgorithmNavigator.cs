@@ -1,0 +1,124 @@
+using Microsoft.SqlServer.DataMining.PluginAlgorithms;
+using System;
+
+namespace Caldeto.Datamining
+{
+    /// <summary>
+    /// Shows the model content as a single Model node with no children, in a single tree.
+    /// </summary>
+    class AlgorithmNavigator: AlgorithmNavigationBase 
+    {
+        private Algorithm algorithm;
+        private bool forDMDimension;
+
+        public AlgorithmNavigator(Caldeto.Datamining.Algorithm currentAlgorithm, bool dmDimension)
+        {
+            algorithm = currentAlgorithm;
+            forDMDimension = dmDimension;
+        }
+
+        /// <summary>
+        /// Returning false stops the service after the first tree, so only one tree is browsed.
+        /// </summary>
+        protected override bool MoveToNextTree()
+        {
+            return false;
+        }
+        protected override int GetCurrentNodeId()
+        {
+            return 0;
+        }
+        protected override bool ValidateNodeId(int nodeId)
+        {
+            return false;
+        }
+        protected override bool LocateNode(int nodeId)
+        {
+            return (ValidateNodeId(nodeId)==false && false); 
+        }
+
+        /// <summary>
+        /// Unique names are decimal ids, e.g. "7" gives 7. Convert.ToInt32 throws on non-numeric
+        /// text or values outside the Int32 range, and gives 0 for null.
+        /// </summary>
+        protected override int GetNodeIdFromUniqueName(string nodeUniqueName)
+        {
+            int id = Convert.ToInt32(nodeUniqueName);
+            return id;
+        }
+
+        /// <summary>
+        /// Must stay the inverse of GetNodeIdFromUniqueName, so 7 becomes "7".
+        /// </summary>
+        protected override string GetUniqueNameFromNodeId(int nodeId)
+        {
+            return nodeId.ToString();
+        }
+
+        protected override uint GetParentCount()
+        {
+            return 1;
+        }
+
+        protected override void MoveToParent(uint parentIndex)
+        { 
+            
+        }
+
+        protected override int GetParentNodeId(uint parentIndex)
+        {
+            return 0;
+        }
+
+        /// <summary>
+        /// No children are reported, so the node is a leaf.
+        /// </summary>
+        protected override uint GetChildrenCount()
+        {
+            return 0;
+        }
+
+        protected override void MoveToChild(uint childIndex)
+        { 
+        }
+
+        protected override int GetChildNodeId(uint childIndex)
+        {
+            return -1;
+        }
+
+        protected override NodeType GetNodeType()
+        {
+            return NodeType.Model;
+        }
+
+        protected override string GetNodeUniqueName()
+        {
+            return "Node";
+        }
+
+        protected override uint[] GetNodeAttributes()
+        {
+            return null;
+        }
+
+        protected override double GetDoubleNodeProperty(NodeProperty property)
+        {
+            double count = 0;
+            algorithm.MarginalStats.GetTotalCasesCount();
+            return count;
+        }
+
+        protected override string GetStringNodeProperty(NodeProperty property)
+        {
+            string propertyValue = "";
+
+            return propertyValue;
+        }
+
+        protected override AttributeStatistics[] GetNodeDistribution()
+        {
+            return new AttributeStatistics[0];
+        }
+    }
+}
