@@ -94,7 +94,7 @@ namespace Caldeto.Datamining
 
         protected override string GetNodeUniqueName()
         {
-            return "Node";
+            return GetUniqueNameFromNodeId(GetCurrentNodeId());
         }
 
         protected override uint[] GetNodeAttributes()
@@ -105,7 +105,7 @@ namespace Caldeto.Datamining
         protected override double GetDoubleNodeProperty(NodeProperty property)
         {
             double count = 0;
-            algorithm.MarginalStats.GetTotalCasesCount();
+            count = algorithm.MarginalStats.GetTotalCasesCount();
             return count;
         }
 

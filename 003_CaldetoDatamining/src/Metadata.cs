@@ -307,7 +307,7 @@ namespace Caldeto.Datamining
 		{
 			// Both input and output marginals are requested so the server caches statistics for
 			// every attribute before training.
-			return MarginalRequirements.Input | MarginalRequirements.Output;
+			return MarginalRequirements.InputStats | MarginalRequirements.OutputStats;
 		}
 
         public override MiningModelingFlag[] GetSupModelingFlags()
@@ -421,7 +421,7 @@ namespace Caldeto.Datamining
                 bool hasAttributeFlags = false;
 
                 // count the number of predictables that have had their flags set
-                if ((attributeSet.GetAttributeFlags(attribIndex) & MiningAttributeFlags.Predictable) != 0)
+                if ((attributeSet.GetAttributeFlags(attribIndex) & AttributeFlags.Output) != 0)
                 {
                     predictCount++;
                     hasAttributeFlags = true;

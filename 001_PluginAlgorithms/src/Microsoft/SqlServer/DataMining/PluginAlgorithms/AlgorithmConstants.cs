@@ -15,6 +15,33 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
         {
             this.m_wpRdr = in_pRdr;
         }
+
+        /// <summary>
+        /// Throws when the stream does not hold a scope with this tag here.
+        /// </summary>
+        unsafe public void OpenScope (int tag)
+        {
+            Global.Check (IDMPersistenceReader.OpenScope (this.m_wpRdr, tag));
+        }
+
+        unsafe public void CloseScope ()
+        {
+            Global.Check (IDMPersistenceReader.CloseScope (this.m_wpRdr));
+        }
+
+        unsafe public void GetValue (out double value)
+        {
+            double dbl;
+            Global.Check (IDMPersistenceReader.GetDouble (this.m_wpRdr, &dbl));
+            value = dbl;
+        }
+
+        unsafe public void GetValue (out long value)
+        {
+            long l;
+            Global.Check (IDMPersistenceReader.GetLong (this.m_wpRdr, &l));
+            value = l;
+        }
     }
 
     /// <summary>
@@ -30,6 +57,26 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
         {
             this.m_wpWriter = in_pWriter;
         }
+
+        unsafe public void OpenScope (int tag)
+        {
+            Global.Check (IDMPersistenceWriter.OpenScope (this.m_wpWriter, tag));
+        }
+
+        unsafe public void CloseScope ()
+        {
+            Global.Check (IDMPersistenceWriter.CloseScope (this.m_wpWriter));
+        }
+
+        unsafe public void SetValue (double value)
+        {
+            Global.Check (IDMPersistenceWriter.SetDouble (this.m_wpWriter, value));
+        }
+
+        unsafe public void SetValue (long value)
+        {
+            Global.Check (IDMPersistenceWriter.SetLong (this.m_wpWriter, value));
+        }
     }
 
     // ------------------------ Training Related classes ------------
@@ -42,6 +89,14 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
         unsafe internal PushCaseSet (IDMPushCaseSet *in_wpCaseSet)
         {
             this.m_wpCaseSet = in_wpCaseSet;
+        }
+
+        /// <summary>
+        /// The server pushes every case through the processor before this returns.
+        /// </summary>
+        unsafe public void StartCases (ICaseProcessor caseProcessor)
+        {
+            Global.Check (IDMPushCaseSet.StartCases (this.m_wpCaseSet, new InternalCaseProcessor (caseProcessor)));
         }
     }
 }

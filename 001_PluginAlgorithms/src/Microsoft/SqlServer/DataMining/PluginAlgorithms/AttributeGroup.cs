@@ -17,5 +17,12 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
             m_mrgAttrs = mrgOutputAttributes;
             m_nIndex = -1;
         }
+
+        internal unsafe AttributeGroup(IDMAttributeGroup* in_pAttrGroup)
+        {
+            m_wpAttrGroup = in_pAttrGroup;
+            m_mrgAttrs = null;
+            m_nIndex = -1;
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
+using System.Runtime.InteropServices;
 
 namespace Microsoft.SqlServer.DataMining.PluginAlgorithms {
 	public sealed class AttributeSet {
@@ -33,6 +34,40 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms {
 		/// </summary>
 		internal void LimitForValidation() {
 			m_fLimitedForValidation = true;
+		}
+
+		public unsafe UInt32 GetAttributeCount() {
+			UInt32 cAtts;
+			Global.Check(IDMAttributeSet.GetAttributeCount(m_wpAttrSet, &cAtts));
+			return cAtts;
+		}
+
+		public unsafe AttributeFlags GetAttributeFlags(UInt32 attribute) {
+			UInt32 flags;
+			Global.Check(IDMAttributeSet.GetAttributeFlags(m_wpAttrSet, attribute, &flags));
+			return (AttributeFlags)flags;
+		}
+
+		public unsafe MiningModelingFlag[] GetModelingFlags(UInt32 attribute) {
+			int* rgFlags;
+			UInt32 cFlags;
+			Global.Check(IDMAttributeSet.GetModelingFlags(m_wpAttrSet, attribute, &rgFlags, &cFlags));
+			MiningModelingFlag[] flags = new MiningModelingFlag[cFlags];
+			for (int i = 0; i < cFlags; i++) {
+				flags[i] = (MiningModelingFlag)rgFlags[i];
+			}
+			Marshal.FreeCoTaskMem((IntPtr)rgFlags);
+			return flags;
+		}
+
+		/// <summary>
+		/// The states are not known while the set is validated.
+		/// </summary>
+		public unsafe UInt32 GetAttributeStateCount(UInt32 attribute) {
+			FailIfValidating();
+			UInt32 cStates;
+			Global.Check(IDMAttributeSet.GetAttributeStateCount(m_wpAttrSet, attribute, &cStates));
+			return cStates;
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Diagnostics.CodeAnalysis;
+using System.Runtime.InteropServices;
 
 using Microsoft.SqlServer.DataMining.PluginAlgorithms;
 
@@ -8,6 +9,13 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
 {
     unsafe partial struct __MIDL___MIDL_itf_dmalgo_0000_0005
     {
+        internal UInt32 Attribute;
+        internal double dblMin;
+        internal double dblMax;
+        internal double dblExistingSupport;
+        internal double dblExistingProbability;
+        internal UInt32 ulStates;
+        internal __MIDL___MIDL_itf_dmalgo_0000_0003* rgStateStats;
     };
 };
 
@@ -28,6 +36,64 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
         internal String m_mstrNodeID;
 
         internal UInt32 m_dmaf;
+
+        public AttributeStatistics()
+        {
+            m_mrgStateStats = new ArrayList();
+        }
+
+        /// <summary>
+        /// Takes a statistic from the server and frees its state array.
+        /// </summary>
+        internal unsafe AttributeStatistics(__MIDL___MIDL_itf_dmalgo_0000_0005* pAttStat) : this()
+        {
+            m_attStat = *pAttStat;
+            for (UInt32 i = 0; i < pAttStat->ulStates; i++)
+            {
+                StateStatistics stateStat = new StateStatistics();
+                stateStat.m_StateStat = pAttStat->rgStateStats[i];
+                Add(stateStat);
+            }
+            Marshal.FreeCoTaskMem((IntPtr)pAttStat->rgStateStats);
+            m_attStat.rgStateStats = null;
+        }
+
+        public UInt32 Attribute
+        {
+            get { return m_attStat.Attribute; }
+            set { m_attStat.Attribute = value; }
+        }
+
+        public Double Min
+        {
+            get { return m_attStat.dblMin; }
+        }
+
+        public Double Max
+        {
+            get { return m_attStat.dblMax; }
+        }
+
+        /// <summary>
+        /// Writes the statistic with the given states for the server. The state array is allocated
+        /// here unless the server preallocated it; without statistics only the values are kept.
+        /// </summary>
+        internal unsafe void CopyTo(__MIDL___MIDL_itf_dmalgo_0000_0005* pAttStat, ArrayList states,
+                                    Boolean includeStatistics, Boolean statesAllocated)
+        {
+            __MIDL___MIDL_itf_dmalgo_0000_0003* rgStates = statesAllocated ? pAttStat->rgStateStats
+                : (__MIDL___MIDL_itf_dmalgo_0000_0003*)Marshal.AllocCoTaskMem(Math.Max(1, states.Count) * sizeof(__MIDL___MIDL_itf_dmalgo_0000_0003));
+            *pAttStat = includeStatistics ? m_attStat : new __MIDL___MIDL_itf_dmalgo_0000_0005();
+            pAttStat->Attribute = m_attStat.Attribute;
+            for (Int32 i = 0; i < states.Count; i++)
+            {
+                StateStatistics stateStat = (StateStatistics)states[i];
+                rgStates[i] = includeStatistics ? stateStat.m_StateStat : new __MIDL___MIDL_itf_dmalgo_0000_0003();
+                rgStates[i].Value = stateStat.m_StateStat.Value;
+            }
+            pAttStat->rgStateStats = rgStates;
+            pAttStat->ulStates = (UInt32)states.Count;
+        }
 
         void Dispose(Boolean i)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Reflection;
 using System.Data;
 using System.Runtime.CompilerServices;
@@ -93,9 +94,9 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
             m_rgFlags[m_rgFlags.Length-1]= flag;
 
             Int32 index;
-            // This index is taken from the parameter array, not the flag array. For example, with
-            // two parameters added, any flag is stored as -2, whatever its own position.
-            Int32 FlagIndex = m_rgParameters.Length - 1;
+            // The flag's own position in the flag array: the first flag is stored as -1, the
+            // second as -2.
+            Int32 FlagIndex = m_rgFlags.Length - 1;
             index = m_rgUsageTypes.Length;
             Array.Resize<Int32>(ref m_rgUsageTypes, index + 1);
             m_rgUsageTypes[index] = -1 - FlagIndex;
@@ -240,6 +241,101 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
             {
                 return m_fValid;
             }
+        }
+
+        /// <summary>
+        /// The VARTYPE a managed type crosses to the server as; 0 for a type it can't take.
+        /// </summary>
+        internal static UInt16 VarType(Type type)
+        {
+            Type[] types = { typeof(Int16), typeof(Int32), typeof(Single), typeof(Double), typeof(DateTime), typeof(String), typeof(Boolean), typeof(Object), typeof(Decimal), typeof(SByte), typeof(Byte), typeof(UInt16), typeof(UInt32), typeof(Int64), typeof(UInt64) };
+            UInt16[] varTypes = { 2, 3, 4, 5, 7, 8, 11, 12, 14, 16, 17, 18, 19, 20, 21 };
+            Int32 i = Array.IndexOf(types, type);
+            return (i < 0) ? (UInt16)0 : varTypes[i];
+        }
+
+        /// <summary>
+        /// Describes each [MiningFunction] method of the algorithm class, in the order of the
+        /// method's parameters; a method the server can't call is kept with the reason.
+        /// </summary>
+        internal static CustomFunctionInfo[] FindFunctions(Type algorithmClass)
+        {
+            ArrayList functions = new ArrayList();
+            foreach (MethodInfo mi in algorithmClass.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
+            {
+                MiningFunctionAttribute attr = (MiningFunctionAttribute)Attribute.GetCustomAttribute(mi, typeof(MiningFunctionAttribute));
+                if (attr == null)
+                {
+                    continue;
+                }
+
+                CustomFunctionInfo info = new CustomFunctionInfo(mi);
+                info.Description = attr.Description;
+                info.HelpFile = attr.HelpFile;
+                info.HelpContext = attr.HelpContext;
+                info.ReturnType = mi.ReturnType;
+                String reason = null;
+                ArrayList signature = new ArrayList();
+                ParameterInfo[] rgParams = mi.GetParameters();
+                for (Int32 i = 0; i < rgParams.Length; i++)
+                {
+                    ParameterInfo pi = rgParams[i];
+                    if (pi.ParameterType == typeof(MiningCase))
+                    {
+                        if (info.CurrentCase != null)
+                        {
+                            reason = "only one MiningCase parameter is allowed";
+                        }
+                        CustomFunctionParameterInfo caseParam = new CustomFunctionParameterInfo();
+                        caseParam.ParamIndex = i;
+                        caseParam.ManagedType = pi.ParameterType;
+                        info.CurrentCase = caseParam;
+                    }
+                    else if (pi.IsDefined(typeof(FlagAttribute), false))
+                    {
+                        if (pi.ParameterType != typeof(Boolean))
+                        {
+                            reason = "flag " + pi.Name + " must be Boolean";
+                        }
+                        CustomFunctionFlagInfo flag = new CustomFunctionFlagInfo();
+                        flag.Name = pi.Name;
+                        flag.ParamIndex = i;
+                        info.AddFlag(flag);
+                        signature.Add("[" + pi.Name + "]");
+                    }
+                    else
+                    {
+                        CustomFunctionParameterInfo param = new CustomFunctionParameterInfo();
+                        param.DataType = VarType(pi.ParameterType);
+                        if (param.DataType == 0)
+                        {
+                            reason = "parameter " + pi.Name + " has an unsupported type " + pi.ParameterType;
+                        }
+                        param.ParamType = pi.IsDefined(typeof(MiningScalarColumnRefAttribute), false) ? 1
+                                        : pi.IsDefined(typeof(MiningTableColumnRefAttribute), false) ? 2 : 0;
+                        param.IsRequired = !pi.IsOptional;
+                        param.ParamIndex = i;
+                        param.ManagedType = pi.ParameterType;
+                        info.AddParameter(param);
+                        signature.Add(pi.Name);
+                    }
+                }
+                if (!info.ReturnsTable && VarType(mi.ReturnType) == 0)
+                {
+                    reason = "the return type " + mi.ReturnType + " is not supported";
+                }
+                info.Signature = mi.Name + "(" + String.Join(", ", (String[])signature.ToArray(typeof(String))) + ")";
+                if (reason == null)
+                {
+                    info.SetValid();
+                }
+                else
+                {
+                    info.SetInvalid(mi.Name + ": " + reason);
+                }
+                functions.Add(info);
+            }
+            return (CustomFunctionInfo[])functions.ToArray(typeof(CustomFunctionInfo));
         }
 
         internal CustomFunctionParameterInfo CurrentCase

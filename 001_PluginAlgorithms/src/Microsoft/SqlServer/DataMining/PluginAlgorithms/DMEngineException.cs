@@ -12,7 +12,7 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
 	    /// </summary>
 	    public DMEngineException(Int32 hRet)
         {
-            Module1.TraceCOMError(hRet);
+            Global.TraceCOMError(hRet);
             m_hRet = hRet;
         }
 

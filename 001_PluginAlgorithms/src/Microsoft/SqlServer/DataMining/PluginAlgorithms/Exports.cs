@@ -197,6 +197,7 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
         None = 0,
         KeySequence = 10,
         Key = 9,
+        Binary = 18,
     }
     public enum MiningExpectedQuality : int {
         High = 2,

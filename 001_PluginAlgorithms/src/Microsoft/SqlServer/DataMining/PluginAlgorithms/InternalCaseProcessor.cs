@@ -53,6 +53,31 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
         }
 
         /// <summary>
+        /// The case's values are read through a MiningCase over a case iterator on them, and
+        /// handed to the plug-in's processor.
+        /// </summary>
+        public unsafe Int32 ExportedProcessCase
+                         (Int32 in_CaseID, UInt32 in_cAttributes, UInt32* in_rgValues)
+        {
+            Int32 hr = 0;
+            DMCaseItr caseItr = new DMCaseItr((__MIDL___MIDL_itf_dmalgo_0000_0004*)in_rgValues, in_cAttributes);
+            try
+            {
+                m_trainingCase.SetCaseIterator(&caseItr);
+                m_caseProcessor.ProcessCase(in_CaseID, m_trainingCase);
+            }
+            catch (Exception e)
+            {
+                hr = Global.DMHRESULTFromException(e);
+            }
+            finally
+            {
+                m_trainingCase.SetCaseIterator(null);
+            }
+            return hr;
+        }
+
+        /// <summary>
         /// Empty by default, so every case is ignored unless a derived class overrides this.
         /// </summary>
         protected virtual void ProcessCase(long caseId, MiningCase inputCase)

@@ -48,11 +48,11 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
                 DMEngineException engineEx = ex as DMEngineException;
                 if (null != engineEx)
                 {
-                    hr = Microsoft.SqlServer.DataMining.PluginAlgorithms.Module1.DMHRESULTFromServerError(engineEx);
+                    hr = Microsoft.SqlServer.DataMining.PluginAlgorithms.Global.DMHRESULTFromServerError(engineEx);
                 }
                 else
                 {
-                    hr = Microsoft.SqlServer.DataMining.PluginAlgorithms.Module1.DMHRESULTFromAlgorithmError(ex);
+                    hr = Microsoft.SqlServer.DataMining.PluginAlgorithms.Global.DMHRESULTFromAlgorithmError(ex);
                 }
             }
 
@@ -80,6 +80,25 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
             m_nRowIndex++;
 
             return (m_nRowIndex < m_nMax) ? S_OK : S_FALSE;
+        }
+
+        /// <summary>
+        /// The current row's value of the column goes into the server's value handle; a DBNull
+        /// crosses as an empty value.
+        /// </summary>
+        public unsafe Int32 ExportedGetColumnValue(IDMContextServices* in_pContext, UInt32 in_iColumn, Int32 io_pColumnValue)
+        {
+            Int32 hr = S_OK;
+            try
+            {
+                Object value = m_table.Rows[m_nRowIndex][(int)in_iColumn];
+                Global.Check(IDMContextServices.SetValue(in_pContext, io_pColumnValue, (value is DBNull) ? null : value));
+            }
+            catch (System.Exception ex)
+            {
+                hr = Global.DMHRESULTFromException(ex);
+            }
+            return hr;
         }
 
         #endregion

@@ -40,6 +40,28 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
             return 0 == DMCaseItr.MoveNext(pItr, true);
         }
 
+        /// <summary>
+        /// The value of the attribute in the current case; missing when the case holds none.
+        /// </summary>
+        unsafe internal StateValue FindGetValue (UInt32 att)
+        {
+            StateValue value = new StateValue ();
+            fixed (__MIDL___MIDL_itf_dmalgo_0000_0002* pVal = &value.m_val)
+            {
+                StateValue.SetMissing (pVal);
+            }
+            DMCaseItr* pItr = m_wpCaseItr;
+            for (UInt32 i = 0; i < pItr->m_cValues; i++)
+            {
+                if (pItr->m_rgValues[i].Attribute == att)
+                {
+                    value.m_val = pItr->m_rgValues[i].Value;
+                    break;
+                }
+            }
+            return value;
+        }
+
         [SuppressMessage ("Microsoft.Design", "CA1043:UseIntegralOrStringArgumentForIndexers")]
         public StateValue this[UInt32 att]
         {

@@ -35,6 +35,36 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
             EmitSingleTraceNotification(text, 0L, 0L);
         }
 
+        public unsafe void EmitSingleTraceNotification(
+            String text,
+            Int64 param1,
+            Int64 param2
+            )
+        {
+            Global.Check(IDMModelServices.EmitTraceNotification(m_wpSvc, text, param1, param2));
+        }
+
+        /// <summary>
+        /// The server gives the task its job id when it starts; the text is the task's format
+        /// filled with its current and total values.
+        /// </summary>
+        internal unsafe void FireProgressNotification(
+            TaskProgressNotification task,
+            DM_PROGRESS_NOTIFICATION_ENUM kind,
+            Boolean success
+            )
+        {
+            if (kind == DM_PROGRESS_NOTIFICATION_ENUM.DM_PROGRESS_START)
+            {
+                task.m_timeStart = DateTime.Now.Ticks;
+            }
+            String text = String.Format(task.Format, task.Current, task.Total);
+            fixed (Int64* pJobID = &task.m_jobID)
+            {
+                Global.Check(IDMModelServices.FireProgressNotification(m_wpSvc, kind, pJobID, text, success));
+            }
+        }
+
         /// <summary>
         /// Each call returns a new notification with no job and an empty format, bound to these
         /// services.

@@ -77,6 +77,78 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
             return 0;
         }
 
+        /// <summary>
+        /// Takes the server's request: its flags, the attributes to predict, the input values,
+        /// the limits and the output buffers. Each prediction is of one attribute, so the heap
+        /// keeps no more predictions than the model has attributes.
+        /// </summary>
+        unsafe internal int SetUp(UInt32 in_Flags, IDMAttributeGroup *in_pAttrGroup,
+                                  DMInputAtt *in_rgInputAtts, UInt32 in_ulInputAtts,
+                                  UInt32 in_ulMaxPredictions, UInt32 in_ulMaxStates, UInt32 in_ulAttributes,
+                                  DMPrediction **io_prgPredictions, UInt32 *out_pcPredictions)
+        {
+            this.m_flags = in_Flags;
+            this.m_wpAttrGroup = in_pAttrGroup;
+            this.m_rgInputAttValues = in_rgInputAtts;
+            this.m_ulInputAttValues = in_ulInputAtts;
+            this.m_ulMaxPredictions = in_ulMaxPredictions;
+            this.m_ulMaxStates = in_ulMaxStates;
+            this.m_mHeapAttributeDistributions = new AttStatsBinaryHeap(
+                (int)Math.Min(in_ulMaxPredictions, in_ulAttributes), AttributeSortBy, AttributeSortDirection);
+            return SetOutputBuffers(io_prgPredictions, out_pcPredictions);
+        }
+
+        /// <summary>
+        /// Writes the kept predictions best first, each with its states filtered, ordered and cut
+        /// as the flags and MaxStates ask.
+        /// </summary>
+        unsafe internal void WriteResults(IDMContextServices *in_pContext)
+        {
+            int cKept = m_mHeapAttributeDistributions.Length;
+            AttributeStatistics[] kept = new AttributeStatistics[cKept];
+            // the heap gives up its worst prediction first
+            for (int i = cKept - 1; i >= 0; i--)
+            {
+                kept[i] = m_mHeapAttributeDistributions.DeleteRoot();
+            }
+            if (!this.m_fPreAlloc)
+            {
+                *this.m_ppPredictions = (DMPrediction *)Marshal.AllocCoTaskMem(Math.Max(1, cKept) * sizeof(DMPrediction));
+            }
+            DMPrediction *rgPredictions = *this.m_ppPredictions;
+            for (int i = 0; i < cKept; i++)
+            {
+                ArrayList states = new ArrayList();
+                foreach (StateStatistics stateStat in kept[i].m_mrgStateStats)
+                {
+                    if (IncludeMissingState || !stateStat.Value.IsMissing)
+                    {
+                        states.Add(stateStat);
+                    }
+                }
+                if (StateSortBy != SortBy.None)
+                {
+                    states.Sort(new StatisticsComparer(StateSortBy));
+                    if (StateSortDirection == SortDirection.Descending)
+                    {
+                        states.Reverse();
+                    }
+                }
+                if ((UInt32)states.Count > this.m_ulMaxStates)
+                {
+                    states.RemoveRange((int)this.m_ulMaxStates, states.Count - (int)this.m_ulMaxStates);
+                }
+                this.m_fStatesAlloc = this.m_fPreAlloc && rgPredictions[i].AttStat.rgStateStats != null;
+                kept[i].CopyTo(&rgPredictions[i].AttStat, states, IncludeStatistics, this.m_fStatesAlloc);
+                rgPredictions[i].NodeId = 0;
+                if (IncludeNodeId && kept[i].m_mstrNodeID != null)
+                {
+                    Global.Check(IDMContextServices.SetString(in_pContext, &rgPredictions[i].NodeId, kept[i].m_mstrNodeID));
+                }
+            }
+            *this.m_pcPredictions = (UInt32)cKept;
+        }
+
         public bool IncludeMissingState
         {
             [return: MarshalAs(UnmanagedType.U1)]
@@ -252,6 +324,30 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
         {
             this.m_criterion = criterion;
         }
+
+        internal static Double Score(StateStatistics stateStat, PredictionResult.SortBy criterion)
+        {
+            switch (criterion)
+            {
+                case PredictionResult.SortBy.Support:
+                    return stateStat.m_StateStat.dblSupport;
+                case PredictionResult.SortBy.Probability:
+                    return stateStat.m_StateStat.dblProbability;
+                case PredictionResult.SortBy.Variance:
+                    return stateStat.m_StateStat.dblVariance;
+                case PredictionResult.SortBy.AdjustedProbability:
+                    return stateStat.m_StateStat.dblAdjustedProbability;
+            }
+            return 0.0;
+        }
+
+        /// <summary>
+        /// Orders states ascending by the criterion.
+        /// </summary>
+        public int Compare(object x, object y)
+        {
+            return Score((StateStatistics)x, m_criterion).CompareTo(Score((StateStatistics)y, m_criterion));
+        }
     }
 
     /// <summary>
@@ -268,6 +364,21 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
             m_sortBy = sortBy;
             m_attStats = null;
             m_dblScore = initialScore;
+        }
+
+        /// <summary>
+        /// An attribute's prediction scores as its best state by the criterion.
+        /// </summary>
+        public AttStatsScorePair(PredictionResult.SortBy sortBy, AttributeStatistics attStats)
+        {
+            m_sortBy = sortBy;
+            m_attStats = attStats;
+            m_dblScore = 0.0;
+            for (int i = 0; i < attStats.m_mrgStateStats.Count; i++)
+            {
+                Double score = StatisticsComparer.Score((StateStatistics)attStats.m_mrgStateStats[i], sortBy);
+                m_dblScore = (i == 0) ? score : Math.Max(m_dblScore, score);
+            }
         }
 
         public AttributeStatistics AttStats
@@ -920,6 +1031,105 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
         public int ExportedReleaseNodeID(int in_NodeID)
         {
             return unchecked ((int) LocalConstants.S_OK);
+        }
+
+        /// <summary>
+        /// Property ids beside NodeProperty's: the node's type, its attributes and its
+        /// distribution.
+        /// </summary>
+        internal const UInt32 NodeTypeProperty = 5645;
+        internal const UInt32 NodeAttributesProperty = 5646;
+        internal const UInt32 NodeDistributionProperty = 5647;
+
+        /// <summary>
+        /// Captions, descriptions, names and XML are strings; support, probabilities and score
+        /// are doubles; the value goes into the server's value handle.
+        /// </summary>
+        unsafe public int ExportedGetNodeProperty(IDMContextServices *in_pContext, UInt32 in_PropID, int io_pValue)
+        {
+            Object value = null;
+            int hr = Global.Export(() =>
+            {
+                switch ((NodeProperty)in_PropID)
+                {
+                    case NodeProperty.Support:
+                    case NodeProperty.Probability:
+                    case NodeProperty.MarginalProbability:
+                    case NodeProperty.Score:
+                        value = GetDoubleNodeProperty((NodeProperty)in_PropID);
+                        break;
+                    case NodeProperty.Caption:
+                    case NodeProperty.ShortCaption:
+                    case NodeProperty.Description:
+                    case NodeProperty.ModelColumnName:
+                    case NodeProperty.RuleXml:
+                    case NodeProperty.ConditionXml:
+                        value = GetStringNodeProperty((NodeProperty)in_PropID);
+                        break;
+                    default:
+                        if (in_PropID != NodeTypeProperty)
+                        {
+                            throw new ArgumentOutOfRangeException("in_PropID");
+                        }
+                        value = (int)GetNodeType();
+                        break;
+                }
+            });
+            return (hr < 0) ? hr : IDMContextServices.SetValue(in_pContext, io_pValue, value);
+        }
+
+        /// <summary>
+        /// The node's attributes (UInt32 each) or its distribution (one attribute statistic each,
+        /// with its state array); the buffers are allocated here and freed by the server.
+        /// </summary>
+        unsafe public int ExportedGetNodeArrayProperty(IDMContextServices *in_pContext, UInt32 in_PropID,
+                                                       UInt32 *out_pulArraySize, void **out_prgArrayBuffer)
+        {
+            if (in_PropID == NodeAttributesProperty)
+            {
+                return Global.ExportArray((UInt32 **)out_prgArrayBuffer, out_pulArraySize,
+                                          () => GetNodeAttributes() ?? new UInt32[0]);
+            }
+            if (in_PropID != NodeDistributionProperty)
+            {
+                return unchecked ((int) LocalConstants.E_INVALIDARG);
+            }
+            AttributeStatistics[] distribution = null;
+            int hr = Global.Export(() => distribution = GetNodeDistribution() ?? new AttributeStatistics[0]);
+            if (hr < 0)
+            {
+                return hr;
+            }
+            __MIDL___MIDL_itf_dmalgo_0000_0005 *rgStats = Global.AllocArray(new __MIDL___MIDL_itf_dmalgo_0000_0005[distribution.Length]);
+            for (int i = 0; i < distribution.Length; i++)
+            {
+                distribution[i].CopyTo(&rgStats[i], distribution[i].m_mrgStateStats, true, false);
+            }
+            *out_pulArraySize = (UInt32)distribution.Length;
+            *out_prgArrayBuffer = rgStats;
+            return hr;
+        }
+
+        unsafe public int ExportedGetNodeUniqueName(IDMContextServices *in_pContext, int *io_pstrUniqueName)
+        {
+            return Global.ExportString(in_pContext, io_pstrUniqueName, GetNodeUniqueName);
+        }
+
+        unsafe public int ExportedGetNodeIDFromUniqueName(IDMContextServices *in_pContext, int *in_pstrUniqueName, int *out_pNodeID)
+        {
+            String uniqueName;
+            int hr = IDMContextServices.GetString(in_pContext, in_pstrUniqueName, out uniqueName);
+            return (hr < 0) ? hr : Global.ExportValue(out_pNodeID, () => GetNodeIdFromUniqueName(uniqueName));
+        }
+
+        unsafe public int ExportedGetUniqueNameFromNodeID(IDMContextServices *in_pContext, int in_NodeID, int *out_pstrUniqueName)
+        {
+            return Global.ExportString(in_pContext, out_pstrUniqueName, () => GetUniqueNameFromNodeId(in_NodeID));
+        }
+
+        unsafe public int ExportedInterfaceSupportsErrorInfo(_GUID *riid)
+        {
+            return Global.InterfaceSupportsErrorInfo(this, riid);
         }
 
         // for derived classes to return list of attributes represented by current node

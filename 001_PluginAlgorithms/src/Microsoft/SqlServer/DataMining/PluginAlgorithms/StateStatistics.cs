@@ -1,7 +1,14 @@
+using System;
+
 namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
 {
     unsafe partial struct __MIDL___MIDL_itf_dmalgo_0000_0003
     {
+        internal __MIDL___MIDL_itf_dmalgo_0000_0002 Value;
+        internal double dblSupport;
+        internal double dblProbability;
+        internal double dblVariance;
+        internal double dblAdjustedProbability;
     };
 };
 
@@ -23,6 +30,22 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
                 infoStateValue.Set(this);
                 return infoStateValue;
             }
+            set
+            {
+                m_StateStat.Value = value.m_val;
+            }
+        }
+
+        public Double Support
+        {
+            get { return m_StateStat.dblSupport; }
+            set { m_StateStat.dblSupport = value; }
+        }
+
+        public Double Probability
+        {
+            get { return m_StateStat.dblProbability; }
+            set { m_StateStat.dblProbability = value; }
         }
     }
 }

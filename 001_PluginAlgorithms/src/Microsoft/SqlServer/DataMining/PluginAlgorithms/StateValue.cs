@@ -4,6 +4,9 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
 {
     unsafe partial struct __MIDL___MIDL_itf_dmalgo_0000_0002
     {
+        // the 8 bytes of a state value: a tag word and an index, or a double
+        internal Int32 m_word0;
+        internal Int32 m_word1;
     };
 };
 
@@ -21,6 +24,37 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
         internal __MIDL___MIDL_itf_dmalgo_0000_0002 m_val;
 
         internal StateStatistics stateStats;
+
+        internal void Set(StateStatistics stats)
+        {
+            m_val = stats.m_StateStat.Value;
+            stateStats = stats;
+        }
+
+        public unsafe Boolean IsMissing
+        {
+            get { fixed (__MIDL___MIDL_itf_dmalgo_0000_0002* p = &m_val) { return IsSVMissing(p); } }
+        }
+
+        public unsafe Boolean IsDouble
+        {
+            get { fixed (__MIDL___MIDL_itf_dmalgo_0000_0002* p = &m_val) { return IsSVDouble(p); } }
+        }
+
+        public unsafe UInt32 Index
+        {
+            get { fixed (__MIDL___MIDL_itf_dmalgo_0000_0002* p = &m_val) { return SVIndexVal(p); } }
+        }
+
+        public unsafe Double Double
+        {
+            get { fixed (__MIDL___MIDL_itf_dmalgo_0000_0002* p = &m_val) { return SVDoubleVal(p); } }
+        }
+
+        public unsafe void SetIndex(UInt32 index)
+        {
+            fixed (__MIDL___MIDL_itf_dmalgo_0000_0002* p = &m_val) { SetIndex(p, index); }
+        }
 
         /// <summary>
         /// Missing means either the missing tag, or the index tag with index 0.
