@@ -33,8 +33,8 @@ namespace Caldeto.Datamining
         private int[] labels;
 
         /// <summary>
-        /// Finds the target and lays out the inputs: a continuous attribute takes one slot scaled to
-        /// [0,1] by its marginal minimum and maximum, a discrete one a slot for each state.
+        /// Lays out the input attributes (the target left out): a continuous attribute takes one slot
+        /// scaled to [0,1] by its marginal minimum and maximum, a discrete one a slot for each state.
         /// </summary>
         private void PrepareInputs()
         {
@@ -45,7 +45,7 @@ namespace Caldeto.Datamining
             attributeSize = 0;
             for (uint att = 0; att < count; att++)
             {
-                if (att == TargetAttribute)
+                if (att == TargetAttribute || (AttributeSet.GetAttributeFlags(att) & AttributeFlags.Input) == 0)
                 {
                     offsets[att] = -1;
                     continue;
