@@ -2,13 +2,7 @@
 // only stood in for). `mine` does the server's part for a plug-in through the ICLR_* interfaces;
 // `serve` answers XMLA Execute requests that alter the server's properties.
 using System;
-using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.InteropServices;
-using Microsoft.SqlServer.DataMining.PluginAlgorithms;
 
 internal static partial class AnalysisServer
 {

@@ -19,11 +19,6 @@ internal static class DMHandle
     {
         return (T)GCHandle.FromIntPtr(handle).Target;
     }
-
-    internal static void Free(IntPtr handle)
-    {
-        GCHandle.FromIntPtr(handle).Free();
-    }
 }
 
 /// <summary>

@@ -41,11 +41,6 @@ public unsafe struct IDMContextServices
         m_hObject = DMHandle.Alloc(context);
     }
 
-    public void Release()
-    {
-        DMHandle.Free(m_hObject);
-    }
-
     internal static DMContext Of(IDMContextServices* p)
     {
         return DMHandle.Target<DMContext>(p->m_hObject);
