@@ -519,11 +519,7 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
             result = null;
             try
             {
-                CustomFunctionInfo info = this.m_rgCustomFunctionInfo[in_Function - (int)SupportedFunction.CustomFunctionBase];
-                if (!info.Valid)
-                {
-                    throw new InvalidOperationException(info.Error);
-                }
+                CustomFunctionInfo info = CustomFunctionInfo.Find(this.m_rgCustomFunctionInfo, in_Function);
                 MiningCase currentCase = new MiningCase();
                 DMCaseItr emptyItr = new DMCaseItr(null, 0);
                 currentCase.SetCaseIterator((in_pCaseItr != null) ? in_pCaseItr : &emptyItr);

@@ -309,17 +309,9 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
             return m_rgCustomFunctionInfo;
         }
 
-        /// <summary>
-        /// A function found invalid answers with the reason it was refused.
-        /// </summary>
         private CustomFunctionInfo GetCustomFunction(int function)
         {
-            CustomFunctionInfo info = GetCustomFunctions()[function - (int)SupportedFunction.CustomFunctionBase];
-            if (!info.Valid)
-            {
-                throw new InvalidOperationException(info.Error);
-            }
-            return info;
+            return CustomFunctionInfo.Find(GetCustomFunctions(), function);
         }
 
         unsafe public int ExportedGetName(IDMContextServices* in_pContext, int in_Function, int* io_pstrName)

@@ -255,6 +255,20 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
         }
 
         /// <summary>
+        /// The function with a server function id (numbered from CustomFunctionBase); a function
+        /// found invalid answers with the reason it was refused.
+        /// </summary>
+        internal static CustomFunctionInfo Find(CustomFunctionInfo[] functions, Int32 function)
+        {
+            CustomFunctionInfo info = functions[function - (int)SupportedFunction.CustomFunctionBase];
+            if (!info.Valid)
+            {
+                throw new InvalidOperationException(info.Error);
+            }
+            return info;
+        }
+
+        /// <summary>
         /// Describes each [MiningFunction] method of the algorithm class, in the order of the
         /// method's parameters; a method the server can't call is kept with the reason.
         /// </summary>

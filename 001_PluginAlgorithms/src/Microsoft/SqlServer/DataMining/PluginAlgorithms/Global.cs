@@ -76,43 +76,32 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
 
         internal static unsafe Int32 ExportString(IDMContextServices* in_pContext, int* io_pstr, Func<String> get)
         {
-            try
-            {
-                Check(IDMContextServices.SetString(in_pContext, io_pstr, get()));
-            }
-            catch (Exception e)
-            {
-                return DMHRESULTFromException(e);
-            }
-            return unchecked((int)LocalConstants.S_OK);
+            String text = null;
+            int hr = Export(() => text = get());
+            return (hr < 0) ? hr : IDMContextServices.SetString(in_pContext, io_pstr, text);
         }
 
         internal static unsafe Int32 ExportValue<T>(T* out_pValue, Func<T> get) where T : unmanaged
         {
-            try
+            T value = default(T);
+            int hr = Export(() => value = get());
+            if (hr >= 0)
             {
-                *out_pValue = get();
+                *out_pValue = value;
             }
-            catch (Exception e)
-            {
-                return DMHRESULTFromException(e);
-            }
-            return unchecked((int)LocalConstants.S_OK);
+            return hr;
         }
 
         internal static unsafe Int32 ExportArray<T>(T** out_prg, UInt32* out_pc, Func<T[]> get) where T : unmanaged
         {
-            try
+            T[] items = null;
+            int hr = Export(() => items = get());
+            if (hr >= 0)
             {
-                T[] items = get();
                 *out_prg = AllocArray(items);
                 *out_pc = (UInt32)items.Length;
             }
-            catch (Exception e)
-            {
-                return DMHRESULTFromException(e);
-            }
-            return unchecked((int)LocalConstants.S_OK);
+            return hr;
         }
 
         internal static unsafe int NewString(IDMContextServices* in_pContext, String text)
