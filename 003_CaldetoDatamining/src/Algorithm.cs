@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Microsoft.SqlServer.DataMining.PluginAlgorithms;
 using Caldeto.Datamining.SMO;
 
@@ -26,8 +27,10 @@ namespace Caldeto.Datamining
         private double[] classSupport;
         private BinarySMO[] classifiers;
 
-        // input layout: the first slot of each attribute (-1 for the target), and its scaling range
+        // input layout: the first slot of each attribute (-1 for the target), whether it is
+        // continuous, and its scaling range
         private int[] offsets;
+        private bool[] continuous;
         private double[] minimum;
         private double[] range;
         private int[] labels;
@@ -40,18 +43,21 @@ namespace Caldeto.Datamining
         {
             uint count = AttributeSet.GetAttributeCount();
             offsets = new int[count];
+            continuous = new bool[count];
             minimum = new double[count];
             range = new double[count];
             attributeSize = 0;
             for (uint att = 0; att < count; att++)
             {
-                if (att == TargetAttribute || (AttributeSet.GetAttributeFlags(att) & AttributeFlags.Input) == 0)
+                AttributeFlags flags = AttributeSet.GetAttributeFlags(att);
+                if (att == TargetAttribute || (flags & AttributeFlags.Input) == 0)
                 {
                     offsets[att] = -1;
                     continue;
                 }
                 offsets[att] = attributeSize;
-                if ((AttributeSet.GetAttributeFlags(att) & AttributeFlags.Continuous) != 0)
+                continuous[att] = (flags & AttributeFlags.Continuous) != 0;
+                if (continuous[att])
                 {
                     AttributeStatistics stats = MarginalStats.GetAttributeStats(att);
                     minimum[att] = stats.Min;
@@ -89,7 +95,7 @@ namespace Caldeto.Datamining
                     continue;
                 }
                 StateValue value = inputCase[att];
-                if ((AttributeSet.GetAttributeFlags(att) & AttributeFlags.Continuous) != 0)
+                if (continuous[att])
                 {
                     if (!value.IsMissing && value.IsDouble && range[att] > 0)
                     {
@@ -187,7 +193,7 @@ namespace Caldeto.Datamining
             }
             if (classifiers.Length == 0)
             {
-                votes[Array.IndexOf(classSupport, Max(classSupport))] = 1;
+                votes[Array.IndexOf(classSupport, classSupport.Max())] = 1;
             }
             double total = Math.Max(1, classifiers.Length);
 
@@ -204,16 +210,6 @@ namespace Caldeto.Datamining
                 stats.StateStatistics.Add(stateStats);
             }
             predictionResult.AddPrediction(stats);
-        }
-
-        private static double Max(double[] values)
-        {
-            double max = values[0];
-            foreach (double v in values)
-            {
-                max = Math.Max(max, v);
-            }
-            return max;
         }
 
         protected override AlgorithmNavigationBase GetNavigator(bool forDMDimensionContent)
