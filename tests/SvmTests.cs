@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -72,6 +74,30 @@ public class SvmTests
     {
         Assert.Contains("Node 0 \"0\" (Model); unique name 0 is node 0, which is named 0", Linear.Value);
         Assert.Contains("    Support: 36", Linear.Value);
+    }
+
+    [Fact]
+    public void DrillThroughPlacesEveryCaseUnderTheModelNode()
+    {
+        Assert.Contains("Drill-through: node 0 holds 36 cases", Linear.Value);
+    }
+
+    [Fact]
+    public void RegressesAContinuousTarget()
+    {
+        string cases = Path.Combine(Path.GetTempPath(), "linear.csv");
+        File.WriteAllText(cases, "X,Kind,Y\n" + string.Join("\n", new[] { 1, 4, 2, 9, 6, 3, 8, 5, 10, 7 }
+            .Select(x => x + "," + (x % 2 == 0 ? "even" : "odd") + "," + (3 * x + 2))));
+        StringWriter output = new StringWriter();
+        AnalysisServer.Mine(Plugin, cases, "Y", new[] { "KERNEL_TYPE=linear", "C=1000" }, output);
+        MatchCollection lines = Regex.Matches(output.ToString(), @"Case \d+: Y = ([-\d.]+), actual (\d+)\r?\n");
+        Assert.Equal(10, lines.Count);
+        foreach (Match line in lines)
+        {
+            Assert.InRange(double.Parse(line.Groups[1].Value, CultureInfo.InvariantCulture) - int.Parse(line.Groups[2].Value), -0.5, 0.5);
+        }
+        Assert.Contains("Drill-through: node 0 holds 10 cases", output.ToString());
+        Assert.Contains("Loaded model predicts as the trained one on 10 of 10 cases.", output.ToString());
     }
 
     [Fact]

@@ -7,7 +7,7 @@ namespace Caldeto.Datamining
 {
     /// <summary>
     /// The Support Vector Machine: one binary SMO classifier for each pair of target states, which
-    /// vote on the state of a case.
+    /// vote on the state of a case; for a continuous target, one least-squares SVM regression.
     /// </summary>
     public class Algorithm : AlgorithmBase
     {
@@ -17,6 +17,8 @@ namespace Caldeto.Datamining
 
         /// <summary>The predictable attribute (the one flagged MAIN when several are predictable).</summary>
         public uint TargetAttribute;
+        /// <summary>Whether the predictable attribute is continuous, so its value is regressed.</summary>
+        public bool continuousTarget;
         /// <summary>The length of an input vector.</summary>
         public int attributeSize;
 
@@ -69,6 +71,7 @@ namespace Caldeto.Datamining
                     attributeSize += (int)AttributeSet.GetAttributeStateCount(att);
                 }
             }
+            continuousTarget = (AttributeSet.GetAttributeFlags(TargetAttribute) & AttributeFlags.Continuous) != 0;
             labels = new int[AttributeSet.GetAttributeStateCount(TargetAttribute)];
             for (int i = 0; i < labels.Length; i++)
             {
@@ -82,7 +85,8 @@ namespace Caldeto.Datamining
         }
 
         /// <summary>
-        /// The case's input vector, its target state and the number of its non-zero inputs.
+        /// The case's input vector, its target state (0 for a continuous target) and the number of its
+        /// non-zero inputs.
         /// </summary>
         public void getValues(MiningCase inputCase, out double[] input, out uint targetInd, out int attributeCount)
         {
@@ -115,7 +119,14 @@ namespace Caldeto.Datamining
                 }
             }
             StateValue target = inputCase[TargetAttribute];
-            targetInd = target.IsMissing ? 0 : target.Index;
+            targetInd = (target.IsMissing || continuousTarget) ? 0 : target.Index;
+        }
+
+        /// <summary>The case's target value when the target is continuous; NaN when it is missing.</summary>
+        public double getTargetValue(MiningCase inputCase)
+        {
+            StateValue target = inputCase[TargetAttribute];
+            return target.IsDouble ? target.Double : double.NaN;
         }
 
         private Kernel CreateKernel(int cacheSize)
@@ -156,6 +167,16 @@ namespace Caldeto.Datamining
             MyCaseProcessor processor = new MyCaseProcessor(this);
             caseSet.StartCases(processor);
 
+            if (continuousTarget)
+            {
+                BinarySMO regression = new BinarySMO(0, 0);
+                regression.buildRegression(processor.instances[0], c, CreateKernel(cacheSize));
+                // its support: the cases with a known target, one coefficient each
+                classSupport = new double[] { regression.coefficients.Length };
+                classifiers = new BinarySMO[] { regression };
+                return;
+            }
+
             classSupport = new double[labels.Length];
             System.Collections.Generic.List<BinarySMO> trained = new System.Collections.Generic.List<BinarySMO>();
             for (int a = 0; a < labels.Length; a++)
@@ -176,7 +197,8 @@ namespace Caldeto.Datamining
 
         /// <summary>
         /// Each pairwise classifier votes; a state's probability is its share of the votes. With a
-        /// single trained state, that state gets every vote.
+        /// single trained state, that state gets every vote. A continuous target gets one state, the
+        /// regression's value.
         /// </summary>
         protected override void Predict(MiningCase inputCase, PredictionResult predictionResult)
         {
@@ -185,8 +207,23 @@ namespace Caldeto.Datamining
             int attributeCount;
             getValues(inputCase, out input, out targetInd, out attributeCount);
 
-            double[] votes = new double[labels.Length];
+            AttributeStatistics stats = new AttributeStatistics();
+            stats.Attribute = TargetAttribute;
             Kernel kernel = CreateKernel(0);
+            if (continuousTarget)
+            {
+                StateStatistics predicted = new StateStatistics();
+                StateValue number = new StateValue();
+                number.SetDouble(classifiers[0].decision(input, kernel));
+                predicted.Value = number;
+                predicted.Probability = 1;
+                predicted.Support = classSupport[0];
+                stats.StateStatistics.Add(predicted);
+                predictionResult.AddPrediction(stats);
+                return;
+            }
+
+            double[] votes = new double[labels.Length];
             foreach (BinarySMO smo in classifiers)
             {
                 votes[smo.decision(input, kernel) > 0 ? smo.classA : smo.classB] += 1;
@@ -197,8 +234,6 @@ namespace Caldeto.Datamining
             }
             double total = Math.Max(1, classifiers.Length);
 
-            AttributeStatistics stats = new AttributeStatistics();
-            stats.Attribute = TargetAttribute;
             for (uint state = 0; state < labels.Length; state++)
             {
                 StateStatistics stateStats = new StateStatistics();
@@ -215,6 +250,18 @@ namespace Caldeto.Datamining
         protected override AlgorithmNavigationBase GetNavigator(bool forDMDimensionContent)
         {
             return new AlgorithmNavigator(this, forDMDimensionContent);
+        }
+
+        /// <summary>
+        /// Every case lies under the navigator's one node.
+        /// </summary>
+        protected override string[] GetNodeIDsForCase(DrillThroughNodeFlags nodeFlags, long caseId, MiningCase inputCase, ulong maxNodes)
+        {
+            if (maxNodes == 0)
+            {
+                return new string[0];
+            }
+            return new string[] { new AlgorithmNavigator(this, nodeFlags == DrillThroughNodeFlags.DimensionContent).ModelNodeUniqueName };
         }
 
         protected override void SaveContent(PersistenceWriter writer)

@@ -97,6 +97,14 @@ namespace Caldeto.Datamining
             return GetUniqueNameFromNodeId(GetCurrentNodeId());
         }
 
+        /// <summary>
+        /// The unique name of the one node, under which the algorithm places every case.
+        /// </summary>
+        internal string ModelNodeUniqueName
+        {
+            get { return GetNodeUniqueName(); }
+        }
+
         protected override uint[] GetNodeAttributes()
         {
             return null;

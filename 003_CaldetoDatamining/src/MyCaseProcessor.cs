@@ -18,6 +18,11 @@ namespace Caldeto.Datamining
             // There is one instance set per state of the target attribute, so a target label
             // outside 0 to count minus 1 would go past the array.
             instances = new Instances[algo.AttributeSet.GetAttributeStateCount(algo.TargetAttribute)];
+            // A continuous target has no states: all its cases go into one set.
+            if (algo.continuousTarget)
+            {
+                instances = new Instances[1];
+            }
 
             //Initialize classes
             int[] labels = algo.getLabels();
@@ -37,6 +42,7 @@ namespace Caldeto.Datamining
 
             //Initialize an piece of instance
             Instance inst = new Instance(1.0, (int)targetInd, input, algo.getLabels());
+            inst.target = algo.getTargetValue(inputCase);
 
             //load attributes size
             inst.size = algo.attributeSize;

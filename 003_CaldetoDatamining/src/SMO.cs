@@ -4,12 +4,14 @@ using System.Collections.Generic;
 namespace Caldeto.Datamining.SMO
 {
     /// <summary>
-    /// One training case: its input vector and the index of its target state.
+    /// One training case: its input vector and the index of its target state, or its target value
+    /// when the target is continuous.
     /// </summary>
     public class Instance
     {
         public double weight;
         public int label;
+        public double target;
         public double[] values;
         public int[] labels;
         public int size;
@@ -257,6 +259,81 @@ namespace Caldeto.Datamining.SMO
             this.coefficients = coef.ToArray();
             this.supportVectors = sv.ToArray();
             this.bias = bias;
+        }
+
+        /// <summary>
+        /// Least-squares SVM regression over the cases whose target is known: solves
+        /// (K + I/C)·a + b·1 = y with sum(a) = 0, so each case is a support vector with coefficient a
+        /// and decision(x) predicts the target.
+        /// </summary>
+        public void buildRegression(Instances cases, double C, Kernel kernel)
+        {
+            List<double[]> xs = new List<double[]>();
+            List<double> ys = new List<double>();
+            for (int i = 0; i < cases.numInstances; i++)
+            {
+                if (!double.IsNaN(cases.instance(i).target))
+                {
+                    xs.Add(cases.instance(i).values);
+                    ys.Add(cases.instance(i).target);
+                }
+            }
+            double[][] x = xs.ToArray();
+            int n = x.Length;
+
+            // the augmented system over the unknowns b, a[0] .. a[n-1]
+            double[][] m = new double[n + 1][];
+            m[0] = new double[n + 2];
+            for (int i = 0; i < n; i++)
+            {
+                m[0][i + 1] = 1;
+                m[i + 1] = new double[n + 2];
+                m[i + 1][0] = 1;
+                for (int j = 0; j < n; j++)
+                {
+                    m[i + 1][j + 1] = kernel.eval(i, j, x) + (i == j ? 1.0 / C : 0.0);
+                }
+                m[i + 1][n + 1] = ys[i];
+            }
+
+            // Gaussian elimination with partial pivoting, then back substitution
+            for (int col = 0; col <= n; col++)
+            {
+                int pivot = col;
+                for (int r = col + 1; r <= n; r++)
+                {
+                    if (Math.Abs(m[r][col]) > Math.Abs(m[pivot][col]))
+                    {
+                        pivot = r;
+                    }
+                }
+                double[] row = m[pivot];
+                m[pivot] = m[col];
+                m[col] = row;
+                for (int r = col + 1; r <= n; r++)
+                {
+                    double factor = m[r][col] / m[col][col];
+                    for (int k = col; k <= n + 1; k++)
+                    {
+                        m[r][k] -= factor * m[col][k];
+                    }
+                }
+            }
+            double[] solution = new double[n + 1];
+            for (int r = n; r >= 0; r--)
+            {
+                double sum = m[r][n + 1];
+                for (int k = r + 1; k <= n; k++)
+                {
+                    sum -= m[r][k] * solution[k];
+                }
+                solution[r] = sum / m[r][r];
+            }
+
+            this.bias = solution[0];
+            this.coefficients = new double[n];
+            Array.Copy(solution, 1, this.coefficients, 0, n);
+            this.supportVectors = x;
         }
 
         private static double f(int i, double[][] x, double[] y, double[] alpha, double bias, Kernel kernel)

@@ -275,6 +275,35 @@ internal static unsafe partial class AnalysisServer
             Check(algorithm.ExportedInsertCases(m.Ctx, caseSet, (uint)rgNames.Length, pNames, pValues), "InsertCases");
     }
 
+    /// <summary>
+    /// When the model supports drill-through, asks for each case's node ids, as the server does after
+    /// training, and prints how many cases each node holds.
+    /// </summary>
+    public static void DrillThrough(Model m, ICLR_DMAlgorithm algorithm)
+    {
+        int supported, mustIncludeChildren;
+        Check(m.Metadata.ExportedGetSupportsDrillthrough(m.Ctx, &supported, &mustIncludeChildren), "GetSupportsDrillthrough");
+        if (supported == 0) return;
+        Dictionary<string, int> counts = new Dictionary<string, int>();
+        for (int row = 0; row < m.Cases.Count; row++)
+        {
+            int* ids; uint c;
+            fixed (__MIDL___MIDL_itf_dmalgo_0000_0004* values = m.Cases[row])
+                Check(algorithm.ExportedGetNodeIDsForCase(m.Ctx, (int)DrillThroughNodeFlags.Content, row, (uint)m.Cases[row].Length, values,
+                    uint.MaxValue, &ids, &c), "GetNodeIDsForCase");
+            for (int i = 0; i < c; i++)
+            {
+                string id = m.Context.GetString(ids[i]);
+                int n;
+                counts[id] = (counts.TryGetValue(id, out n) ? n : 0) + 1;
+            }
+            Marshal.FreeCoTaskMem((IntPtr)ids);
+        }
+        if (counts.Count == 0) m.Out.WriteLine("Drill-through: no node holds a case");
+        foreach (KeyValuePair<string, int> node in counts)
+            m.Out.WriteLine("Drill-through: node {0} holds {1} cases", node.Key, node.Value);
+    }
+
     public static object NodeProperty(Model m, ICLR_DMAlgorithmNavigation nav, uint property)
     {
         int h = m.Context.NewValue(null);
@@ -420,12 +449,14 @@ internal static unsafe partial class AnalysisServer
             ICLR_DMAlgorithm trained = CreateAlgorithm(m);
             Train(m, trained, names, values);
             output.WriteLine("Trained.");
+            DrillThrough(m, trained);
             Browse(m, trained);
             string path = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(casesPath) + ".model");
             output.WriteLine("Saved {0} items to {1}.", Save(m, trained, path).Items.Count, path);
             ICLR_DMAlgorithm loaded = Load(m, path);
             output.WriteLine("Loaded into a new algorithm instance.");
-            int right = 0, total = 0, same = 0;
+            int right = 0, total = 0, same = 0, regressed = 0;
+            double error = 0;
             for (int row = 0; row < m.Cases.Count; row++)
             {
                 List<Tuple<uint, string, double>> predictions = Predict(m, loaded, row);
@@ -435,13 +466,28 @@ internal static unsafe partial class AnalysisServer
                 {
                     __MIDL___MIDL_itf_dmalgo_0000_0002 actualValue = m.Cases[row][p.Item1].Value;
                     string actual = StateName(m, p.Item1, &actualValue);
+                    if ((m.Attributes[p.Item1].Flags & (uint)AttributeFlags.Continuous) != 0)
+                    {
+                        double predicted = double.Parse(p.Item2, CultureInfo.InvariantCulture);
+                        if (StateValue.IsSVDouble(&actualValue))
+                        {
+                            error += Math.Abs(predicted - StateValue.SVDoubleVal(&actualValue));
+                            regressed++;
+                        }
+                        output.WriteLine(string.Format(CultureInfo.InvariantCulture, "Case {0}: {1} = {2:0.###}, actual {3}{4}",
+                            row + 1, m.Columns[p.Item1], predicted, actual, agrees ? "" : " (trained model differs)"));
+                        continue;
+                    }
                     right += actual == p.Item2 ? 1 : 0;
                     total++;
                     output.WriteLine(string.Format(CultureInfo.InvariantCulture, "Case {0}: {1} = {2} (probability {3:0.###}), actual {4}{5}",
                         row + 1, m.Columns[p.Item1], p.Item2, p.Item3, actual, agrees ? "" : " (trained model differs)"));
                 }
             }
-            output.WriteLine(string.Format(CultureInfo.InvariantCulture, "Predicted right: {0} of {1} ({2:0.#}%)", right, total, total == 0 ? 0 : 100.0 * right / total));
+            if (total > 0 || regressed == 0)
+                output.WriteLine(string.Format(CultureInfo.InvariantCulture, "Predicted right: {0} of {1} ({2:0.#}%)", right, total, total == 0 ? 0 : 100.0 * right / total));
+            if (regressed > 0)
+                output.WriteLine(string.Format(CultureInfo.InvariantCulture, "Mean absolute error: {0:0.###} over {1} cases", error / regressed, regressed));
             output.WriteLine("Loaded model predicts as the trained one on {0} of {1} cases.", same, m.Cases.Count);
             return 0;
         }

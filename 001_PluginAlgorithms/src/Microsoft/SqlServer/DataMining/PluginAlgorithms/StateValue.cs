@@ -56,6 +56,11 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
             fixed (__MIDL___MIDL_itf_dmalgo_0000_0002* p = &m_val) { SetIndex(p, index); }
         }
 
+        public unsafe void SetDouble(Double value)
+        {
+            fixed (__MIDL___MIDL_itf_dmalgo_0000_0002* p = &m_val) { SetDouble(p, value); }
+        }
+
         /// <summary>
         /// Missing means either the missing tag, or the index tag with index 0.
         /// </summary>
