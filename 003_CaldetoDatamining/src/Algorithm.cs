@@ -253,14 +253,10 @@ namespace Caldeto.Datamining
         }
 
         /// <summary>
-        /// Every case lies under the navigator's one node.
+        /// Every case lies under the navigator's one node (the library keeps to the server's maximum).
         /// </summary>
         protected override string[] GetNodeIDsForCase(DrillThroughNodeFlags nodeFlags, long caseId, MiningCase inputCase, ulong maxNodes)
         {
-            if (maxNodes == 0)
-            {
-                return new string[0];
-            }
             return new string[] { new AlgorithmNavigator(this, nodeFlags == DrillThroughNodeFlags.DimensionContent).ModelNodeUniqueName };
         }
 
