@@ -74,6 +74,7 @@ public class SvmTests
     {
         Assert.Contains("Node 0 \"0\" (Model); unique name 0 is node 0, which is named 0", Linear.Value);
         Assert.Contains("    Support: 36", Linear.Value);
+        Assert.Contains("    Node id 0 valid: True, located: True; parents: " + Environment.NewLine, Linear.Value);
     }
 
     [Fact]

@@ -78,6 +78,9 @@ namespace SetupHelper
 				// Log error 
 				Context.LogMessage(message);
 				Context.LogMessage(ex.Message);
+
+				// Close connection
+				conn.Close();
 			
 				// Return false
 				return false;
@@ -119,8 +122,8 @@ namespace SetupHelper
 						{
 							service.Stop();
 							// Fixed pause after Stop; the status is not re-checked before Start,
-							// so a service still stopping after 5 s makes Start throw, and the
-							// empty catch then leaves it stopped.
+							// so a service still stopping after 5 s makes Start throw, which is
+							// logged and answered with false.
 							Thread.Sleep(5000);
 						}
 
@@ -129,8 +132,13 @@ namespace SetupHelper
 					}
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
+				// Log error 
+				Context.LogMessage(ex.Message);
+
+				// Return false
+				return false;
 			}
 
 			// Return true

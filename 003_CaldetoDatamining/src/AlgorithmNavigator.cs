@@ -30,11 +30,11 @@ namespace Caldeto.Datamining
         }
         protected override bool ValidateNodeId(int nodeId)
         {
-            return false;
+            return nodeId == GetCurrentNodeId();
         }
         protected override bool LocateNode(int nodeId)
         {
-            return (ValidateNodeId(nodeId)==false && false); 
+            return ValidateNodeId(nodeId); 
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace Caldeto.Datamining
 
         protected override uint GetParentCount()
         {
-            return 1;
+            return 0;
         }
 
         protected override void MoveToParent(uint parentIndex)
@@ -67,7 +67,7 @@ namespace Caldeto.Datamining
 
         protected override int GetParentNodeId(uint parentIndex)
         {
-            return 0;
+            return -1;
         }
 
         /// <summary>

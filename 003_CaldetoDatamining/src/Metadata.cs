@@ -117,9 +117,13 @@ namespace Caldeto.Datamining
             }
             else if (3 == parameterIndex)
             {
-                // The exponent is passed through as a string with no parsing or range test, even
-                // though it is declared as a double.
+                // The exponent value is returned as the raw string; the conversion here only
+                // validates it and its result is discarded.
                 result = parameterValue;
+                if (Convert.ToDouble(parameterValue) < 0)
+                {
+                    throw new System.Exception("The exponent parameter should be positive");
+                }
             }
             else if (4 == parameterIndex)
             {

@@ -310,7 +310,7 @@ internal static unsafe partial class AnalysisServer
         return nav.ExportedGetNodeProperty(m.Ctx, property, h) < 0 ? null : m.Context.GetValue(h);
     }
 
-    /// <summary>Prints the model content: each tree's nodes with their names, type, properties and distribution.</summary>
+    /// <summary>Prints the model content: each tree's nodes with their names, type, id checks, parents, properties and distribution.</summary>
     public static void Browse(Model m, ICLR_DMAlgorithm algorithm)
     {
         ICLR_DMAlgorithmNavigation nav;
@@ -331,6 +331,17 @@ internal static unsafe partial class AnalysisServer
         m.Out.WriteLine("{0}Node {1} \"{2}\" ({3}); unique name {4} is node {5}, which is named {6}", indent, id, uniqueName,
             (NodeType)(int)NodeProperty(m, nav, AlgorithmNavigationBase.NodeTypeProperty), uniqueName, idFromName,
             Str(m, s => nav.ExportedGetUniqueNameFromNodeID(m.Ctx, nodeId, s), "GetUniqueNameFromNodeID"));
+        uint parents;
+        Check(nav.ExportedGetParentCount(&parents), "GetParentCount");
+        List<int> parentIds = new List<int>();
+        for (uint i = 0; i < parents; i++)
+        {
+            int parent;
+            Check(nav.ExportedGetParentNodeID(i, &parent), "GetParentNodeID");
+            parentIds.Add(parent);
+        }
+        m.Out.WriteLine("{0}  Node id {1} valid: {2}, located: {3}; parents: {4}", indent, id,
+            nav.ExportedValidateNodeID(id) == 0, nav.ExportedLocateNode(id) == 0, string.Join(", ", parentIds));
         foreach (NodeProperty p in Enum.GetValues(typeof(NodeProperty)))
             if (p != global::Microsoft.SqlServer.DataMining.PluginAlgorithms.NodeProperty.None)
                 m.Out.WriteLine("{0}  {1}: {2}", indent, p, NodeProperty(m, nav, (uint)p));

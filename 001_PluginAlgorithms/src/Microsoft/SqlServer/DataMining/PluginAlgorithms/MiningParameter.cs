@@ -183,7 +183,7 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
             }
             else if (m_type == typeof(System.Byte))
             {
-                m_typeName = "DBTYPE_I1";
+                m_typeName = "DBTYPE_UI1";
             }
             else if (m_type == typeof(System.Int16))
             {
