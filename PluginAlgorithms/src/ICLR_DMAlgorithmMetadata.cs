@@ -13,106 +13,106 @@ internal interface ICLR_DMAlgorithmMetadata
     /// so callers must check the return value themselves.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetServiceType([In] IDMContextServices* in_pContext, [Out] uint* out_pServiceTypeID);
+    unsafe int ExportedGetServiceType([In] IDMContextServices* in_pContext, [Out] uint* out_pServiceTypeID);
     /// <summary>
     /// The string out-parameters are declared as int pointers, so the marshaller does no string
     /// conversion and the callee writes through the raw pointer.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetServiceName([In] IDMContextServices* in_pContext, [Out] int* io_pstrServiceName);
+    unsafe int ExportedGetServiceName([In] IDMContextServices* in_pContext, [Out] int* io_pstrServiceName);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetDisplayName([In] IDMContextServices* in_pContext, [Out] int* io_pstrDescription);
+    unsafe int ExportedGetDisplayName([In] IDMContextServices* in_pContext, [Out] int* io_pstrDescription);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetServiceGuid([In] IDMContextServices* in_pContext, [Out] _GUID* out_pguidServiceGUID);
+    unsafe int ExportedGetServiceGuid([In] IDMContextServices* in_pContext, [Out] _GUID* out_pguidServiceGUID);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetDescription([In] IDMContextServices* in_pContext, [Out] int* io_pstrDescription);
+    unsafe int ExportedGetDescription([In] IDMContextServices* in_pContext, [Out] int* io_pstrDescription);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetPredictionLimit([In] IDMContextServices* in_pContext, [Out] int* out_pPredictionLimit);
+    unsafe int ExportedGetPredictionLimit([In] IDMContextServices* in_pContext, [Out] int* out_pPredictionLimit);
     /// <summary>
     /// Returns an array pointer plus a separate element count. The caller must read exactly the
     /// count it is given, and an empty result is a count of zero.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetSupDistributionFlags([In] IDMContextServices* in_pContext, [Out] uint** out_prgFlags, [Out] uint* out_pcFlags);
+    unsafe int ExportedGetSupDistributionFlags([In] IDMContextServices* in_pContext, [Out] uint** out_prgFlags, [Out] uint* out_pcFlags);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetSupInputContentTypes([In] IDMContextServices* in_pContext, [Out] uint** out_prgTypes, [Out] uint* out_pcTypes);
+    unsafe int ExportedGetSupInputContentTypes([In] IDMContextServices* in_pContext, [Out] uint** out_prgTypes, [Out] uint* out_pcTypes);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetSupPredictContentTypes([In] IDMContextServices* in_pContext, [Out] uint** out_prgTypes, [Out] uint* out_pcTypes);
+    unsafe int ExportedGetSupPredictContentTypes([In] IDMContextServices* in_pContext, [Out] uint** out_prgTypes, [Out] uint* out_pcTypes);
     /// <summary>
     /// The flags array is typed int here, while the distribution flags above use uint. Keep each
     /// element type as declared so the buffer layout still matches.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetSupModelingFlags([In] IDMContextServices* in_pContext, [Out] int** out_prgFlags, [Out] uint* out_pcFlags);
+    unsafe int ExportedGetSupModelingFlags([In] IDMContextServices* in_pContext, [Out] int** out_prgFlags, [Out] uint* out_pcFlags);
     /// <summary>
     /// in_Flag takes a value from the array returned by ExportedGetSupModelingFlags.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetModelingFlagName([In] IDMContextServices* in_pContext, [In] int in_Flag, [Out] int* io_pstrFlagName);
+    unsafe int ExportedGetModelingFlagName([In] IDMContextServices* in_pContext, [In] int in_Flag, [Out] int* io_pstrFlagName);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetTrainingComplexity([In] IDMContextServices* in_pContext, [Out] int* out_pTrainingComplexity);
+    unsafe int ExportedGetTrainingComplexity([In] IDMContextServices* in_pContext, [Out] int* out_pTrainingComplexity);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetPredictionComplexity([In] IDMContextServices* in_pContext, [Out] int* out_pPredictionComplexity);
+    unsafe int ExportedGetPredictionComplexity([In] IDMContextServices* in_pContext, [Out] int* out_pPredictionComplexity);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetExpectedQuality([In] IDMContextServices* in_pContext, [Out] int* out_pExpectedQuality);
+    unsafe int ExportedGetExpectedQuality([In] IDMContextServices* in_pContext, [Out] int* out_pExpectedQuality);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetScaling([In] IDMContextServices* in_pContext, [Out] int* out_pScaling);
+    unsafe int ExportedGetScaling([In] IDMContextServices* in_pContext, [Out] int* out_pScaling);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetAllowIncrementalInsert([In] IDMContextServices* in_pContext, [Out] int* out_pfIncrementalInsert);
+    unsafe int ExportedGetAllowIncrementalInsert([In] IDMContextServices* in_pContext, [Out] int* out_pfIncrementalInsert);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetAllowDuplicateKey([In] IDMContextServices* in_pContext, [Out] int* out_pfDuplicateKey);
+    unsafe int ExportedGetAllowDuplicateKey([In] IDMContextServices* in_pContext, [Out] int* out_pfDuplicateKey);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetControl([In] IDMContextServices* in_pContext, [Out] int* out_pControl);
+    unsafe int ExportedGetControl([In] IDMContextServices* in_pContext, [Out] int* out_pControl);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetViewerType([In] IDMContextServices* in_pContext, [Out] int* io_pstrViewerType);
+    unsafe int ExportedGetViewerType([In] IDMContextServices* in_pContext, [Out] int* io_pstrViewerType);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetSupportsDMDimensions([In] IDMContextServices* in_pContext, [Out] int* out_pfSupportsDMDimensions);
+    unsafe int ExportedGetSupportsDMDimensions([In] IDMContextServices* in_pContext, [Out] int* out_pfSupportsDMDimensions);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetSupportsDrillthrough([In] IDMContextServices* in_pContext, [Out] int* out_pfSupportsDrillthrough, [Out] int* out_pfMustIncludeChildren);
+    unsafe int ExportedGetSupportsDrillthrough([In] IDMContextServices* in_pContext, [Out] int* out_pfSupportsDrillthrough, [Out] int* out_pfMustIncludeChildren);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetSupportedFunctions([In] IDMContextServices* in_pContext, [Out] int** out_prgFuncs, [Out] uint* out_cFuncs);
+    unsafe int ExportedGetSupportedFunctions([In] IDMContextServices* in_pContext, [Out] int** out_prgFuncs, [Out] uint* out_cFuncs);
     /// <summary>
     /// The count returned here bounds every in_iParameter index passed to the per-parameter getters
     /// below.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetNumParameters([In] IDMContextServices* in_pContext, [Out] uint* out_pcParameters);
+    unsafe int ExportedGetNumParameters([In] IDMContextServices* in_pContext, [Out] uint* out_pcParameters);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetParameterName([In] IDMContextServices* in_pContext, [In] uint in_iParameter, [Out] int* io_pstrParameterName);
+    unsafe int ExportedGetParameterName([In] IDMContextServices* in_pContext, [In] uint in_iParameter, [Out] int* io_pstrParameterName);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetParameterType([In] IDMContextServices* in_pContext, [In] uint in_iParameter, [Out] int* io_pstrParameterType);
+    unsafe int ExportedGetParameterType([In] IDMContextServices* in_pContext, [In] uint in_iParameter, [Out] int* io_pstrParameterType);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetParameterIsRequired([In] IDMContextServices* in_pContext, [In] uint in_iParameter, [Out] int* out_pfIsRequired);
+    unsafe int ExportedGetParameterIsRequired([In] IDMContextServices* in_pContext, [In] uint in_iParameter, [Out] int* out_pfIsRequired);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetParameterIsExposed([In] IDMContextServices* in_pContext, [In] uint in_iParameter, [Out] int* out_pfIsExposed);
+    unsafe int ExportedGetParameterIsExposed([In] IDMContextServices* in_pContext, [In] uint in_iParameter, [Out] int* out_pfIsExposed);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetParameterFlags([In] IDMContextServices* in_pContext, [In] uint in_iParameter, [Out] uint* out_pulParameterFlags);
+    unsafe int ExportedGetParameterFlags([In] IDMContextServices* in_pContext, [In] uint in_iParameter, [Out] uint* out_pulParameterFlags);
     /// <summary>
     /// Unlike the other parameter getters, this one also takes a locale ID, so the description it
     /// returns can differ by locale.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetParameterDescription([In] IDMContextServices* in_pContext, [In] uint in_iParameter, [In] uint in_LocaleID, [Out] int* io_pstrDescription);
+    unsafe int ExportedGetParameterDescription([In] IDMContextServices* in_pContext, [In] uint in_iParameter, [In] uint in_LocaleID, [Out] int* io_pstrDescription);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetParameterDefaultValue([In] IDMContextServices* in_pContext, [In] uint in_iParameter, [Out] int* io_pstrDefaultValue);
+    unsafe int ExportedGetParameterDefaultValue([In] IDMContextServices* in_pContext, [In] uint in_iParameter, [Out] int* io_pstrDefaultValue);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetParameterValueEnumeration([In] IDMContextServices* in_pContext, [In] uint in_iParameter, [Out] int* io_pstrValueEnumeration);
+    unsafe int ExportedGetParameterValueEnumeration([In] IDMContextServices* in_pContext, [In] uint in_iParameter, [Out] int* io_pstrValueEnumeration);
     /// <summary>
     /// The mapped value is passed by value as an int, not through a pointer, even though its name
     /// marks it as in/out.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedParseParameterValue([In] IDMContextServices* in_pContext, [In] uint in_iParameter, [In] int* in_pstrParameterStrValue, [In] int io_pParameterMappedValue);
+    unsafe int ExportedParseParameterValue([In] IDMContextServices* in_pContext, [In] uint in_iParameter, [In] int* in_pstrParameterStrValue, [In] int io_pParameterMappedValue);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetMarginalRequirements([In] IDMContextServices* in_pContext, [Out] uint* out_pReq);
+    unsafe int ExportedGetMarginalRequirements([In] IDMContextServices* in_pContext, [Out] uint* out_pReq);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetCaseIDModelled([In] IDMContextServices* in_pContext, [Out] int* out_pfIsModelled);
+    unsafe int ExportedGetCaseIDModelled([In] IDMContextServices* in_pContext, [Out] int* out_pfIsModelled);
     /// <summary>
     /// The whole attribute set is handed over for validation. The result comes back only through
     /// the HRESULT.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedValidateAttributeSet([In] IDMContextServices* in_pContext, [In] IDMAttributeSet* in_pAttributeSet);
+    unsafe int ExportedValidateAttributeSet([In] IDMContextServices* in_pContext, [In] IDMAttributeSet* in_pAttributeSet);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetSupportsPMML([In] IDMContextServices* in_pContext, [Out] int* out_pfSupportsPMML);
+    unsafe int ExportedGetSupportsPMML([In] IDMContextServices* in_pContext, [Out] int* out_pfSupportsPMML);
 }

@@ -12,58 +12,58 @@ internal interface ICLR_DMAlgorithmNavigation
     /// ICLR_DMDAGNavigation.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    new int ExportedMoveToNextTree();
+    int ExportedMoveToNextTree();
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetNodeID([Out] int* out_pNodeID);
+    unsafe int ExportedGetNodeID([Out] int* out_pNodeID);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    new int ExportedLocateNode([In] int in_NodeID);
+    int ExportedLocateNode([In] int in_NodeID);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    new int ExportedValidateNodeID([In] int in_NodeID);
+    int ExportedValidateNodeID([In] int in_NodeID);
     /// <summary>
     /// Parent and child indexes passed to the calls below should be below the counts these getters
     /// return.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetParentCount([Out] uint* out_pulParents);
+    unsafe int ExportedGetParentCount([Out] uint* out_pulParents);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    new int ExportedMoveToParent([In] uint in_ParentIndex);
+    int ExportedMoveToParent([In] uint in_ParentIndex);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetParentNodeID([In] uint in_ParentIndex, [Out] int* out_pNodeID);
+    unsafe int ExportedGetParentNodeID([In] uint in_ParentIndex, [Out] int* out_pNodeID);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetChildCount([Out] uint* out_pulChilds);
+    unsafe int ExportedGetChildCount([Out] uint* out_pulChilds);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    new int ExportedMoveToChild([In] uint in_ChildIndex);
+    int ExportedMoveToChild([In] uint in_ChildIndex);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetChildNodeID([In] uint in_ChildIndex, [Out] int* out_pNodeID);
+    unsafe int ExportedGetChildNodeID([In] uint in_ChildIndex, [Out] int* out_pNodeID);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    new int ExportedMoveToNextLeaf([In] int in_ScopeNodeID);
+    int ExportedMoveToNextLeaf([In] int in_ScopeNodeID);
     /// <summary>
     /// Node IDs are reference-counted. Each AddRef should be paired with a Release of the same ID.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    new int ExportedAddRefNodeID([In] int in_NodeID);
+    int ExportedAddRefNodeID([In] int in_NodeID);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    new int ExportedReleaseNodeID([In] int in_NodeID);
+    int ExportedReleaseNodeID([In] int in_NodeID);
     /// <summary>
     /// io_pValue is passed as an int by value rather than through a pointer, so the callee receives
     /// the value itself.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetNodeProperty([In] IDMContextServices* in_pContext, [In] uint in_PropID, [In] int io_pValue);
+    unsafe int ExportedGetNodeProperty([In] IDMContextServices* in_pContext, [In] uint in_PropID, [In] int io_pValue);
     /// <summary>
     /// Returns a buffer of untyped elements plus their count. in_PropID determines how the elements
     /// are read.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetNodeArrayProperty([In] IDMContextServices* in_pContext, [In] uint in_PropID, [Out] uint* out_pulArraySize, [Out] void** out_prgArrayBuffer);
+    unsafe int ExportedGetNodeArrayProperty([In] IDMContextServices* in_pContext, [In] uint in_PropID, [Out] uint* out_pulArraySize, [Out] void** out_prgArrayBuffer);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetNodeUniqueName([In] IDMContextServices* in_pContext, [Out] int* io_pstrUniqueName);
+    unsafe int ExportedGetNodeUniqueName([In] IDMContextServices* in_pContext, [Out] int* io_pstrUniqueName);
     /// <summary>
     /// This call and ExportedGetUniqueNameFromNodeID convert between node IDs and unique names in
     /// opposite directions.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetNodeIDFromUniqueName([In] IDMContextServices* in_pContext, [In] int* in_pstrUniqueName, [Out] int* out_pNodeID);
+    unsafe int ExportedGetNodeIDFromUniqueName([In] IDMContextServices* in_pContext, [In] int* in_pstrUniqueName, [Out] int* out_pNodeID);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetUniqueNameFromNodeID([In] IDMContextServices* in_pContext, [In] int in_NodeID, [Out] int* out_pstrUniqueName);
+    unsafe int ExportedGetUniqueNameFromNodeID([In] IDMContextServices* in_pContext, [In] int in_NodeID, [Out] int* out_pstrUniqueName);
 }

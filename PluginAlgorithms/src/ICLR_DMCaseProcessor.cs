@@ -10,11 +10,11 @@ internal interface ICLR_DMCaseProcessor
     /// Capacity is requested before cases are fed in.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    new int ExportedRequestCapacity([In] uint in_cCapacity);
+    int ExportedRequestCapacity([In] uint in_cCapacity);
     /// <summary>
     /// in_rgValues points to in_cAttributes entries for a single case. A count of zero means the
     /// case has no attribute values.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedProcessCase([In] int in_CaseID, [In] uint in_cAttributes, [In] uint* in_rgValues);
+    unsafe int ExportedProcessCase([In] int in_CaseID, [In] uint in_cAttributes, [In] uint* in_rgValues);
 }

@@ -11,11 +11,11 @@ internal interface ICLR_DMClusteringAlgorithm
     /// written to io_prgClusters.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedClusterMembership([In] IDMContextServices* in_pContext, [In] uint in_Flags, [In] int* in_strClusterCaption, [In] int in_CaseID, [In] uint in_ulCaseValues, [In] __MIDL___MIDL_itf_dmalgo_0000_0004* in_rgValues, [In] uint in_ulMaxClusters, [Out] __MIDL___MIDL_itf_dmalgo_0218_0001** io_prgClusters, [Out] uint* out_pulClusters);
+    unsafe int ExportedClusterMembership([In] IDMContextServices* in_pContext, [In] uint in_Flags, [In] int* in_strClusterCaption, [In] int in_CaseID, [In] uint in_ulCaseValues, [In] __MIDL___MIDL_itf_dmalgo_0000_0004* in_rgValues, [In] uint in_ulMaxClusters, [Out] __MIDL___MIDL_itf_dmalgo_0218_0001** io_prgClusters, [Out] uint* out_pulClusters);
     /// <summary>
     /// The likelihood is written through out_pdblCaseLikelihood. Failure is signalled only by the
     /// HRESULT.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedCaseLikelihood([In] IDMContextServices* in_pContext, [In] uint in_Flags, [In] int in_CaseID, [In] uint in_ulCaseValues, [In] __MIDL___MIDL_itf_dmalgo_0000_0004* in_rgValues, [Out] double* out_pdblCaseLikelihood);
+    unsafe int ExportedCaseLikelihood([In] IDMContextServices* in_pContext, [In] uint in_Flags, [In] int in_CaseID, [In] uint in_ulCaseValues, [In] __MIDL___MIDL_itf_dmalgo_0000_0004* in_rgValues, [Out] double* out_pdblCaseLikelihood);
 }

@@ -10,37 +10,37 @@ internal interface ICLR_DMCustomFunctionInfo
     /// The slot order must stay as declared, because COM binds these methods by vtable position.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetName([In] IDMContextServices* in_pContext, [In] int in_Function, [Out] int* io_pstrName);
+    unsafe int ExportedGetName([In] IDMContextServices* in_pContext, [In] int in_Function, [Out] int* io_pstrName);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetSignature([In] IDMContextServices* in_pContext, [In] int in_Function, [Out] int* io_pstrSignature);
+    unsafe int ExportedGetSignature([In] IDMContextServices* in_pContext, [In] int in_Function, [Out] int* io_pstrSignature);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetReturnsTable([In] IDMContextServices* in_pContext, [In] int in_Function, [Out] int* out_pfReturnsTable);
+    unsafe int ExportedGetReturnsTable([In] IDMContextServices* in_pContext, [In] int in_Function, [Out] int* out_pfReturnsTable);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetDescription([In] IDMContextServices* in_pContext, [In] int in_Function, [Out] int* io_pstrDescription);
+    unsafe int ExportedGetDescription([In] IDMContextServices* in_pContext, [In] int in_Function, [Out] int* io_pstrDescription);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetHelpFile([In] IDMContextServices* in_pContext, [In] int in_Function, [Out] int* io_pstrHelpFile);
+    unsafe int ExportedGetHelpFile([In] IDMContextServices* in_pContext, [In] int in_Function, [Out] int* io_pstrHelpFile);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetHelpContext([In] IDMContextServices* in_pContext, [In] int in_Function, [Out] int* io_pHelpContext);
+    unsafe int ExportedGetHelpContext([In] IDMContextServices* in_pContext, [In] int in_Function, [Out] int* io_pHelpContext);
     /// <summary>
     /// in_iParameter in the parameter getters below should be below the count returned here.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetNumParameters([In] IDMContextServices* in_pContext, [In] int in_Function, [Out] uint* out_pcParameters);
+    unsafe int ExportedGetNumParameters([In] IDMContextServices* in_pContext, [In] int in_Function, [Out] uint* out_pcParameters);
     /// <summary>
     /// in_iFlag in ExportedGetFlagName should be below the count returned here.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetNumFlags([In] IDMContextServices* in_pContext, [In] int in_Function, [Out] uint* out_pcFlags);
+    unsafe int ExportedGetNumFlags([In] IDMContextServices* in_pContext, [In] int in_Function, [Out] uint* out_pcFlags);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetParameterType([In] IDMContextServices* in_pContext, [In] int in_Function, [In] uint in_iParameter, [Out] int* out_pType);
+    unsafe int ExportedGetParameterType([In] IDMContextServices* in_pContext, [In] int in_Function, [In] uint in_iParameter, [Out] int* out_pType);
     /// <summary>
     /// The data type is returned as a 16-bit value, so the out pointer must be a ushort pointer and
     /// not an int pointer.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetParameterDataType([In] IDMContextServices* in_pContext, [In] int in_Function, [In] uint in_iParameter, [Out] ushort* out_pDataType);
+    unsafe int ExportedGetParameterDataType([In] IDMContextServices* in_pContext, [In] int in_Function, [In] uint in_iParameter, [Out] ushort* out_pDataType);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetParameterIsRequired([In] IDMContextServices* in_pContext, [In] int in_Function, [In] uint in_iParameter, [Out] int* out_pfIsRequired);
+    unsafe int ExportedGetParameterIsRequired([In] IDMContextServices* in_pContext, [In] int in_Function, [In] uint in_iParameter, [Out] int* out_pfIsRequired);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetFlagName([In] IDMContextServices* in_pContext, [In] int in_Function, [In] uint in_iFlag, [Out] int* io_pstrName);
+    unsafe int ExportedGetFlagName([In] IDMContextServices* in_pContext, [In] int in_Function, [In] uint in_iFlag, [Out] int* io_pstrName);
 }

@@ -11,38 +11,38 @@ internal interface ICLR_DMDAGNavigation
     /// Slot order must match the native interface, since calls are dispatched by position.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    new int ExportedMoveToNextTree();
+    int ExportedMoveToNextTree();
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetNodeID([Out] int* out_pNodeID);
+    unsafe int ExportedGetNodeID([Out] int* out_pNodeID);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    new int ExportedLocateNode([In] int in_NodeID);
+    int ExportedLocateNode([In] int in_NodeID);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    new int ExportedValidateNodeID([In] int in_NodeID);
+    int ExportedValidateNodeID([In] int in_NodeID);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetParentCount([Out] uint* out_pulParents);
+    unsafe int ExportedGetParentCount([Out] uint* out_pulParents);
     /// <summary>
     /// The parent index should be below the count from ExportedGetParentCount.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    new int ExportedMoveToParent([In] uint in_ParentIndex);
+    int ExportedMoveToParent([In] uint in_ParentIndex);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetParentNodeID([In] uint in_ParentIndex, [Out] int* out_pNodeID);
+    unsafe int ExportedGetParentNodeID([In] uint in_ParentIndex, [Out] int* out_pNodeID);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetChildCount([Out] uint* out_pulChilds);
+    unsafe int ExportedGetChildCount([Out] uint* out_pulChilds);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    new int ExportedMoveToChild([In] uint in_ChildIndex);
+    int ExportedMoveToChild([In] uint in_ChildIndex);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    unsafe new int ExportedGetChildNodeID([In] uint in_ChildIndex, [Out] int* out_pNodeID);
+    unsafe int ExportedGetChildNodeID([In] uint in_ChildIndex, [Out] int* out_pNodeID);
     /// <summary>
     /// in_ScopeNodeID limits the leaf walk to the given node's scope.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    new int ExportedMoveToNextLeaf([In] int in_ScopeNodeID);
+    int ExportedMoveToNextLeaf([In] int in_ScopeNodeID);
     /// <summary>
     /// Each AddRef on a node ID should be balanced by a ReleaseNodeID.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    new int ExportedAddRefNodeID([In] int in_NodeID);
+    int ExportedAddRefNodeID([In] int in_NodeID);
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-    new int ExportedReleaseNodeID([In] int in_NodeID);
+    int ExportedReleaseNodeID([In] int in_NodeID);
 }
