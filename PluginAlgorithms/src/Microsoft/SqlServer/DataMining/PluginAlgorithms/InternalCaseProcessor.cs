@@ -49,7 +49,7 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
                          (UInt32 in_cCapacity)
         {
             // Returns the generic failure HRESULT, so capacity requests are always refused.
-            return unchecked((int)0x80004005);
+            return unchecked((int)LocalConstants.E_FAIL);
         }
 
         /// <summary>

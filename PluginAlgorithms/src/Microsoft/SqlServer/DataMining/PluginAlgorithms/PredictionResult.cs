@@ -71,7 +71,7 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
                 {
                     // we can not return the full results because MaxPredictions
                     // is not set to a reasonable number
-                    return unchecked ((int) 0x80070057);
+                    return unchecked ((int) LocalConstants.E_INVALIDARG);
                 }
             }
             return 0;
