@@ -95,9 +95,9 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
             pAttStat->ulStates = (UInt32)states.Count;
         }
 
-        void Dispose(Boolean i)
+        void Dispose(Boolean disposing)
         {
-            if (i)
+            if (disposing)
             {
                 this.ReleaseReferences();
             }

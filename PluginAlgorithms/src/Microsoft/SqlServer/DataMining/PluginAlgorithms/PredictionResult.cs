@@ -426,7 +426,7 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
         // we can safely create those in the constructor.
         private int m_Size;
         private int m_maxSize;
-        private bool m_fMaximumHeap;
+        private bool m_fMinimumHeap;
         private AttStatsScorePair[] m_H;
         private PredictionResult.SortBy m_sortBy;
 
@@ -437,13 +437,12 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
             m_Size = 0;
             m_maxSize = in_maxSize;
             // Descending needs the largest scores, so the root holds the smallest kept score to be
-            // evicted first. The flag's name states the opposite of how the comparisons order the
-            // heap.
-            m_fMaximumHeap = sortDirection == PredictionResult.SortDirection.Descending;
+            // evicted first.
+            m_fMinimumHeap = sortDirection == PredictionResult.SortDirection.Descending;
             // One extra slot because index 0 holds the sentinel and the elements use 1..maxSize.
             m_H = new AttStatsScorePair[in_maxSize + 1];
             m_sortBy = sortBy;
-            if (m_fMaximumHeap)
+            if (m_fMinimumHeap)
             {
                 // The sentinel's score bounds every parent comparison so sift-up stops at index 1
                 // without checking the index.
@@ -470,7 +469,7 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
                 int i;
                 m_Size = ++H_size;
                 i = H_size;
-                if (m_fMaximumHeap)
+                if (m_fMinimumHeap)
                     while (true)
                     {
                         // Sift-up moves parents down into the hole until the new score's position
@@ -526,7 +525,7 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
             if (current_index <= H_size)
                 do
                 {
-                    if (m_fMaximumHeap)
+                    if (m_fMinimumHeap)
                     {
                         // A right child exists only when the left child is not the last element.
                         if (current_index != m_Size)
@@ -578,7 +577,7 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
             // Called only when the heap is full, so this branch always runs.
             if (m_Size != 0)
             {
-                if (m_fMaximumHeap)
+                if (m_fMinimumHeap)
                 {
                     // Ties do not replace the root, so with equal scores the earlier insertion is
                     // kept.
@@ -602,7 +601,7 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
                 if (current_index <= H_size)
                     do
                     {
-                        if (m_fMaximumHeap)
+                        if (m_fMinimumHeap)
                         {
                             if (current_index != H_size)
                             {

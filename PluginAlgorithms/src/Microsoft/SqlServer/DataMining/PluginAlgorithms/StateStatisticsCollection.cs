@@ -17,9 +17,9 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
             m_attrStats = null;
         }
 
-        void Dispose(Boolean i)
+        void Dispose(Boolean disposing)
         {
-            if (i)
+            if (disposing)
             {
                 this.ReleaseReferences();
 
