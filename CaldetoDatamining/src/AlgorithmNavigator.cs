@@ -11,7 +11,7 @@ namespace Caldeto.Datamining
         private Algorithm algorithm;
         private bool forDMDimension;
 
-        public AlgorithmNavigator(Caldeto.Datamining.Algorithm currentAlgorithm, bool dmDimension)
+        public AlgorithmNavigator(Algorithm currentAlgorithm, bool dmDimension)
         {
             algorithm = currentAlgorithm;
             forDMDimension = dmDimension;
@@ -43,8 +43,7 @@ namespace Caldeto.Datamining
         /// </summary>
         protected override int GetNodeIdFromUniqueName(string nodeUniqueName)
         {
-            int id = Convert.ToInt32(nodeUniqueName);
-            return id;
+            return Convert.ToInt32(nodeUniqueName);
         }
 
         /// <summary>
@@ -112,16 +111,12 @@ namespace Caldeto.Datamining
 
         protected override double GetDoubleNodeProperty(NodeProperty property)
         {
-            double count = 0;
-            count = algorithm.MarginalStats.GetTotalCasesCount();
-            return count;
+            return algorithm.MarginalStats.GetTotalCasesCount();
         }
 
         protected override string GetStringNodeProperty(NodeProperty property)
         {
-            string propertyValue = "";
-
-            return propertyValue;
+            return "";
         }
 
         protected override AttributeStatistics[] GetNodeDistribution()

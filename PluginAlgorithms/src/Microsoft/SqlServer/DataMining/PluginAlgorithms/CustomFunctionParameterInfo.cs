@@ -35,7 +35,7 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
 
             set
             {
-                m_paramType = (int)value;
+                m_paramType = value;
             }
         }
 
@@ -48,7 +48,7 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
 
             set
             {
-                m_varType = (ushort)value;
+                m_varType = value;
             }
         }
 

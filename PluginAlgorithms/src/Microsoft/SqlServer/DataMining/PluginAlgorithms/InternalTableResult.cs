@@ -48,11 +48,11 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
                 DMEngineException engineEx = ex as DMEngineException;
                 if (null != engineEx)
                 {
-                    hr = Microsoft.SqlServer.DataMining.PluginAlgorithms.Global.DMHRESULTFromServerError(engineEx);
+                    hr = Global.DMHRESULTFromServerError(engineEx);
                 }
                 else
                 {
-                    hr = Microsoft.SqlServer.DataMining.PluginAlgorithms.Global.DMHRESULTFromAlgorithmError(ex);
+                    hr = Global.DMHRESULTFromAlgorithmError(ex);
                 }
             }
 

@@ -889,7 +889,7 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
 
             try
             {
-                *((Int32 *)out_pulParents) = (Int32) GetParentCount();
+                *out_pulParents = GetParentCount();
             }
             catch (Exception e)
             {
@@ -955,7 +955,7 @@ namespace Microsoft.SqlServer.DataMining.PluginAlgorithms
             
             try
             {
-                *((Int32 *)out_pulChilds) = (Int32) GetChildrenCount();
+                *out_pulChilds = GetChildrenCount();
             }
             catch (Exception e)
             {
